@@ -3,7 +3,6 @@
 // holding the members the add-in calls, and what a host needs to fill a repository.
 namespace EA {
 	using System.Collections.Generic;
-	using System.Linq;
 
 	public class Repository {
 		public List<Element> Elements { get; set; } = new List<Element>();
