@@ -65,7 +65,7 @@ namespace EggplantAI {
 					var packages = new List<EA.Element>(element.Elements.Cast<EA.Element>().Where(e => e.Type == actionType));
 					if (packages.Count > 0) {
 						// create new state corresponding to element of stateType
-						Eggplant.Element state = model.AddState(element.Name);
+						Eggplant.Element state = model.AddState(element.Name) ?? model.GetElement(element.Name, "State");
 						convertss[element.ElementID] = state.id;
 						foreach (EA.Element package in packages) {
 							// create new action corresponding to element of actionType

@@ -60,12 +60,13 @@ namespace EggplantAI.Tests {
 						{Direction: 'Source -> Destination', SupplierID: 3}, {Direction: 'Unspecified', SupplierID: 4}]},
 					{ElementID: 3, Name: 'a2', Type: 'Action', Connectors: [{Direction: 'Source -> Destination', SupplierID: 4}]}]},
 				{ElementID: 4, Name: 'B', Type: 'Activity', Elements: [
-					{ElementID: 5, Name: 'b1', Type: 'Action', Connectors: [{Direction: 'Source -> Destination', SupplierID: 2}]}]}],
-				Diagrams: [{Name: 'Flow', Type: 'Activity', DiagramObjects: [{ElementID: 1}, {ElementID: 4}]}]}");
+					{ElementID: 5, Name: 'b1', Type: 'Action', Connectors: [{Direction: 'Source -> Destination', SupplierID: 2}]}]},
+				{ElementID: 6, Name: 'A', Type: 'Activity', Elements: [{ElementID: 7, Name: 'a3', Type: 'Action'}]}],
+				Diagrams: [{Name: 'Flow', Type: 'Activity', DiagramObjects: [{ElementID: 1}, {ElementID: 4}, {ElementID: 6}]}]}");
 			Eggplant.Element a = model.GetElement("A", "State"), b = model.GetElement("B", "State");
 			Eggplant.Element a1 = model.GetElement("a1", "Action"), a2 = model.GetElement("a2", "Action");
 			Assert.Equal(6, model.stateCounter);
-			Assert.Equal(new int?[] { a.id, a.id, b.id }, new[] { a1.parentId, a2.parentId, model.GetElement("b1", "Action").parentId });
+			Assert.Equal(new int?[] { a.id, a.id, b.id, a.id }, new[] { a1.parentId, a2.parentId, model.GetElement("b1", "Action").parentId, model.GetElement("a3", "Action").parentId });
 			Assert.Equal(new[] { a2.id }, a1.connectedStates.ConvertAll(c => c.stateRef));
 			Assert.Equal(new[] { b.id }, a2.connectedStates.ConvertAll(c => c.stateRef));
 			Assert.Equal(new[] { "Normal", "Sequent" }, new[] { a1.actionType, a2.actionType });
