@@ -57,39 +57,39 @@ namespace EggplantAI {
 		}
 
 		public void MakeModelFromDiagram(Eggplant.Model model, EA.Repository repository, EA.Diagram diagram, string stateType, string actionType) {
-			var convertss = new Dictionary<int, int>();
-			var converted = new Dictionary<int, int>();
+			var convertedStates = new Dictionary<int, int>();
+			var convertedActions = new Dictionary<int, int>();
 			foreach (EA.DiagramObject diagramObj in diagram.DiagramObjects) {
 				EA.Element element = repository.GetElementByID(diagramObj.ElementID);
 				if (element.Type == stateType) {
-					var packages = new List<EA.Element>(element.Elements.Cast<EA.Element>().Where(e => e.Type == actionType));
-					if (packages.Count > 0) {
+					var subElements = new List<EA.Element>(element.Elements.Cast<EA.Element>().Where(e => e.Type == actionType));
+					if (subElements.Count > 0) {
 						// create new state corresponding to element of stateType
 						Eggplant.Element state = model.AddState(element.Name) ?? model.GetElement(element.Name, "State");
-						convertss[element.ElementID] = state.id;
-						foreach (EA.Element package in packages) {
+						convertedStates[element.ElementID] = state.id;
+						foreach (EA.Element subElement in subElements) {
 							// create new action corresponding to element of actionType
-							Eggplant.Element action = model.AddAction(package.Name, element.Name);
-							converted[package.ElementID] = action.id;
+							Eggplant.Element action = model.AddAction(subElement.Name, element.Name);
+							convertedActions[subElement.ElementID] = action.id;
 						}
 					}
 				}
 			}
 
-			foreach (int key in converted.Keys) {
+			foreach (int key in convertedActions.Keys) {
 				EA.Element element = repository.GetElementByID(key);
-				Eggplant.Element packageElement = model.GetElementById(converted[key]);
+				Eggplant.Element sourceAction = model.GetElementById(convertedActions[key]);
 				var connectors = new List<EA.Connector>(element.Connectors.Cast<EA.Connector>().Where(c => c.Direction == "Source -> Destination"));
 				foreach (EA.Connector connector in connectors) {
-					if (convertss.Keys.Contains(connector.SupplierID)) {
-						Eggplant.Element ss = model.GetElementById(convertss[connector.SupplierID]);
-						model.AddConnection(packageElement, ss);
+					if (convertedStates.Keys.Contains(connector.SupplierID)) {
+						Eggplant.Element targetState = model.GetElementById(convertedStates[connector.SupplierID]);
+						model.AddConnection(sourceAction, targetState);
 
-					} else if (converted.Keys.Contains(connector.SupplierID)) {
-						Eggplant.Element idElement = model.GetElementById(converted[connector.SupplierID]);
-						if (packageElement.id != idElement.id && packageElement.parentId == idElement.parentId) {
-							model.AddConnection(packageElement, idElement);
-							idElement.actionType = "Sequent";
+					} else if (convertedActions.Keys.Contains(connector.SupplierID)) {
+						Eggplant.Element targetAction = model.GetElementById(convertedActions[connector.SupplierID]);
+						if (sourceAction.id != targetAction.id && sourceAction.parentId == targetAction.parentId) {
+							model.AddConnection(sourceAction, targetAction);
+							targetAction.actionType = "Sequent";
 						}
 					}
 				}
