@@ -60,19 +60,19 @@ namespace Eggplant {
 		}
 
 		public Element GetElement(string name, string type) {
-			return elements.Cast<Element>().Where(e => e.name == name && e.type == type).FirstOrDefault();
+			return elements.Where(e => e.name == name && e.type == type).FirstOrDefault();
 		}
 
 		public Element GetElementById(int id) {
-			return elements.Cast<Element>().Where(e => e.id == id).FirstOrDefault();
+			return elements.Where(e => e.id == id).FirstOrDefault();
 		}
 
 		public void SetName(string name) {
-			elements.Cast<Element>().Where(e => e.type == "Root").First().name = name;
+			elements.Where(e => e.type == "Root").First().name = name;
 		}
 
 		public int GetNextId() {
-			return elements.Cast<Element>().Select(e => e.id).Max() + 1;
+			return elements.Select(e => e.id).Max() + 1;
 		}
 
 		public Element AddState(string name) {
@@ -96,13 +96,12 @@ namespace Eggplant {
 		}
 
 		public Element AddAction(string name, string owner = null) {
-			int x = 40;
 			int id = GetNextId();
 			Element action = new Element {
 				id = id,
 				name = name,
 				type = "Action",
-				textX = x,
+				textX = 40,
 				textY = 22.5m,
 				actionType = "Normal",
 				sortingType = "C",
