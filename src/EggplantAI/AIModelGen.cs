@@ -46,7 +46,7 @@ namespace EggplantAI {
 		public void EA_GetMenuState(EA.Repository repository, string location, string menuName, string itemName, ref bool isEnabled, ref bool isChecked) {
 			EA.Diagram diagram = GetDiagram(repository, location);
 			if (diagram != null) {
-				if (diagram.Type == "Activity" || (diagram.Type == "Statechart")) {
+				if (diagram.Type == "Activity" || diagram.Type == "Statechart") {
 					isEnabled = true;
 				} else {
 					isEnabled = false;
